@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Convert_ASEG_GDF2_to_CSV;
+using Xunit;
+
+public class ASEGConverterTests
+{
+    static string Survey(bool withDat)
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        File.WriteAllLines(Path.Combine(dir, "survey.dfn"), new[] {
+            "DEFN   ST=RECD,RT=COMM;RT:A4;COMMENTS:A76",
+            "DEFN 1 ST=RECD,RT=;LINE:I5:NAME=line",
+            "DEFN 2 ST=RECD,RT=;MAG:F10.3:NULL=-9999.000,NAME=mag",
+            "DEFN 3 ST=RECD,RT=;SITE:A12:NAME=site" });
+        if (withDat)
+            File.WriteAllLines(Path.Combine(dir, "survey.dat"), new[] {
+                "00102 57123.450Smith, Hill ",
+                "00103 -9999.000Creek",
+                "00104  57130.1" });
+        return Path.Combine(dir, "survey.dfn");
+    }
+
+    static string Run(params string[] args)
+    {
+        var output = new StringWriter();
+        Console.SetOut(output);
+        ASEGConverter.Main(args);
+        return output.ToString();
+    }
+
+    [Fact]
+    public void ConvertsDatBesideDfnToCsv()
+    {
+        string dfn = Survey(true);
+        Run(dfn);
+        Assert.Equal(new[] { "line,mag,site", "102,57123.45,\"Smith, Hill\"", "103,,Creek", "104,57130.1" },
+            File.ReadAllLines(Path.ChangeExtension(dfn, ".csv")));
+    }
+
+    [Fact]
+    public void PrintsUsageOrMissingDatAndWritesNothing()
+    {
+        string dfn = Survey(false);
+        string usage = "Usage: aseg_dfn_to_csv.exe <filename.dfn>";
+        Assert.Equal(usage, Run().Trim());
+        Assert.Equal(usage, Run("missing.dfn").Trim());
+        Assert.Equal("DAT file not found: " + Path.ChangeExtension(dfn, ".dat"), Run(dfn).Trim());
+        Assert.False(File.Exists(Path.ChangeExtension(dfn, ".csv")));
+    }
+}
