@@ -40,12 +40,14 @@ namespace Convert_ASEG_GDF2_to_CSV
                 if (line.StartsWith("DEFN") && line.Contains("NAME=") && line.Contains("RT=;"))
                 {
                     var nameMatch = Regex.Match(line, "NAME=([^,]+)");
-                    var formatMatch = Regex.Match(line, @":\s*([AIEFD]\d+(\.\d+)?)");
+                    var formatMatch = Regex.Match(line, @":\s*(?<count>\d+)?([AIEFD]\d+(\.\d+)?)");
                     var nullMatch = Regex.Match(line, @"NULL=([^,\s]+)");
 
                     if (nameMatch.Success && formatMatch.Success)
                     {
-                        columnNames.Add(nameMatch.Groups[1].Value.Trim());
+                        // Array channels (e.g. 3F10.3) take one column per element: name[0], name[1], ...
+                        int count = formatMatch.Groups["count"].Success ? int.Parse(formatMatch.Groups["count"].Value) : 1;
+                        columnNames.Add(nameMatch.Groups[1].Value.Trim() + (count > 1 ? "[0]" : ""));
 
                         // Extract width from format string (e.g., A1, I6, F12.3 → 1, 6, 12)
                         var widthMatch = Regex.Match(formatMatch.Groups[1].Value, @"[AIEFD](\d+)");
@@ -58,6 +60,13 @@ namespace Convert_ASEG_GDF2_to_CSV
                             nullValues.Add(nullMatch.Groups[1].Value.Trim());
                         else
                             nullValues.Add(null);
+
+                        for (int k = 1; k < count; k++)
+                        {
+                            columnNames.Add(nameMatch.Groups[1].Value.Trim() + "[" + k + "]");
+                            columnWidths.Add(columnWidths[columnWidths.Count - 1]);
+                            nullValues.Add(nullValues[nullValues.Count - 1]);
+                        }
                     }
                 }
             }
@@ -90,8 +99,8 @@ namespace Convert_ASEG_GDF2_to_CSV
                                 formatted = number.ToString("G", CultureInfo.InvariantCulture); // auto general format
                             }
 
-                            if (formatted.Contains(","))
-                                formatted = "\"" + formatted + "\"";
+                            if (formatted.Contains(",") || formatted.Contains("\""))
+                                formatted = "\"" + formatted.Replace("\"", "\"\"") + "\"";
 
                             fields.Add(formatted);
                         }

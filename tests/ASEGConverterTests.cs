@@ -12,11 +12,12 @@ public class ASEGConverterTests
             "DEFN   ST=RECD,RT=COMM;RT:A4;COMMENTS:A76",
             "DEFN 1 ST=RECD,RT=;LINE:I5:NAME=line",
             "DEFN 2 ST=RECD,RT=;MAG:F10.3:NULL=-9999.000,NAME=mag",
-            "DEFN 3 ST=RECD,RT=;SITE:A12:NAME=site" });
+            "DEFN 3 ST=RECD,RT=;EM:2F5.1:NAME=em",
+            "DEFN 4 ST=RECD,RT=;SITE:A12:NAME=site" });
         if (withDat)
             File.WriteAllLines(Path.Combine(dir, "survey.dat"), new[] {
-                "00102 57123.450Smith, Hill ",
-                "00103 -9999.000Creek",
+                "00102 57123.450  1.2  3.4Smith, Hill ",
+                "00103 -9999.000  5.6  7.8Creek",
                 "00104  57130.1" });
         return Path.Combine(dir, "survey.dfn");
     }
@@ -34,7 +35,7 @@ public class ASEGConverterTests
     {
         string dfn = Survey(true);
         Run(dfn);
-        Assert.Equal(new[] { "line,mag,site", "102,57123.45,\"Smith, Hill\"", "103,,Creek", "104,57130.1" },
+        Assert.Equal(new[] { "line,mag,em[0],em[1],site", "102,57123.45,1.2,3.4,\"Smith, Hill\"", "103,,5.6,7.8,Creek", "104,57130.1" },
             File.ReadAllLines(Path.ChangeExtension(dfn, ".csv")));
     }
 
