@@ -1,4 +1,3 @@
-using Microsoft.VisualBasic;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,7 +6,6 @@ using System.Text.RegularExpressions;
 
 namespace Convert_ASEG_GDF2_to_CSV
 {
-    [global::Microsoft.VisualBasic.CompilerServices.StandardModule]
     internal sealed class ASEGConverter
     {
 
